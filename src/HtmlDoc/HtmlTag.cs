@@ -121,7 +121,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 			bool paragraph=false;
 			foreach(HtmlNode node in ChildNodes)
 			{
-				if (node is HtmlText)
+				// Comments are not visible text either.
+				if (node is HtmlText && !(node is HtmlRemark))
 				{
 					// A space is added only when text follows a paragraph or box child and text
 					// already exists, so block boundaries do not run words together.
@@ -540,7 +541,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
             string tagName = string.Empty;
 		    if (isValid) 
 			{
-				result="<";
+				// A stray closing tag is written as the closing tag it was.
+				result = closing == ClosingEnum.UNOPENED ? "</" : "<";
                 if (ownerDocument.XhtmlStrict && !this.TagDef.isDoctype) tagName = name.ToLower(); else tagName = name;
 				result+=tagName; 
 
@@ -663,7 +665,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
             else
             {
                 // unpair tag
-                if (ownerDocument.XhtmlStrict) result += " /";
+                if (ownerDocument.XhtmlStrict && !TagDef.isDoctype) result += " /";
                 result += ">";
             }
 
@@ -718,7 +720,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                     {
                         // A bare quoted string with no name is accepted only for tags whose
                         // definition allows empty attributes; it is stored under a numeric key.
-                        if ((ch == '\"' || ch == '\'') && this.TagDef.emptyAttributesAllowed)
+                        if ((ch == '\"' || ch == '\'') && !waitForValue && this.TagDef.emptyAttributesAllowed)
                         {
                             // A name followed by whitespace and then a quote is a value-less
                             // attribute; it is stored before the quoted token starts.
@@ -1067,6 +1069,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
 
                 HtmlNode node=ownerDocument.getTagById(xPath.lastId);
+                if (node == null) return list;
                 int parentNesting=node.getNesting();
                 childXPath=xPath.getTail(parentNesting);
                 node.addNodesByXPath(childXPath, list);

@@ -34,6 +34,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
          **/
         public HtmlParser()
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             loadTagDefs();
             loadEntities();
         }
@@ -311,7 +312,12 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         private char decodeEntity(string entity)
         {
             char res = (char)0;
-            // The lookup uses the lowercased name. For example, "AMP" finds "amp".
+            // The name is looked up as written, then lowercased. For example, "Aacute" finds 'Á'
+            // and "AMP" finds "amp".
+            if (_entities.ContainsKey(entity))
+            {
+                return (char)_entities[entity];
+            }
             if (_entities.ContainsKey(entity.ToLower()))
             {
                 return (char)_entities[entity.ToLower()];
@@ -368,7 +374,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     if (index == -1)
                         endPos = _source.Length - 1;
 
-                    tp = createRemarkTag(pos, endPos, pos + 3, endPos - 3);
+                    tp = createRemarkTag(pos, endPos, pos + 4, endPos - 3);
                 }
                 else
                 {
@@ -434,10 +440,10 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                                     index = _source.IndexOfAny(new char[] { '<', '>' }, pos + 1);
 
                                     // When another '<' comes before any '>', no tag is recorded
-                                    // for this '<'.
+                                    // for this '<'; the next search starts at that '<'.
                                     if (index >= 0 && _source[index] == '<')
                                     {
-                                        endPos = index;
+                                        endPos = index - 1;
                                     }
                                     else
                                     {
@@ -868,6 +874,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     if (node != null)
                     {
                         nodes.Add(node);
+                        node.parent = mainTag;
                     }
                 }
 
@@ -902,7 +909,10 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             {
                 HtmlNode node = createHtmlText(lastEndPos + 1, startClosingPos - 1, mainTagType, prevTagType, nextTagType);
                 if (node != null)
+                {
                     nodes.Add(node);
+                    node.parent = mainTag;
+                }
             }
 
             return nodes;
@@ -1020,6 +1030,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     int length2 = position.innerEnd - position.innerStart + 1;
                     string html = _source.Substring(position.innerStart, length2);
                     HtmlText text2 = new HtmlText(html);
+                    result = text2;
                     break;
                 case HtmlNodeTypeEnum.TEXT:
                     int length3 = position.innerEnd - position.innerStart + 1;
@@ -1031,7 +1042,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     if (_preserveWhiteSpace == false)
                         html2 = Functions.clearWhiteSpace(html3, inTag, prevTag, nextTag);
 
-                    if (!string.IsNullOrEmpty(html2))
+                    if (!string.IsNullOrEmpty(html2) && (!_preserveWhiteSpace || html2.Trim().Length > 0))
                     {
                         html2 = decodeText(html2);
                         bool encode = true;
