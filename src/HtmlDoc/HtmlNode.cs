@@ -56,22 +56,23 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
         internal virtual HtmlNode Clone(bool asXhtmlStrict, HtmlDocument targetDoc, HtmlNode parentNode)
         {
-            HtmlNode result = getNew();
-            result.parent = parentNode;
-            return result;
+            return copied(getNew(), parentNode);
         }
 
         internal virtual HtmlNode CloneSimple(HtmlDocument targetDoc, HtmlNode parentNode, SimpleHtmlOptions options)
         {
-            HtmlNode result = getNewSimple(options);
-            result.parent = parentNode;
-            return result;
+            return copied(getNewSimple(options), parentNode);
         }
 
         internal virtual HtmlNode CopyFirst(HtmlDocument targetDoc, HtmlNode parentNode, CopyFirstContext context)
         {
-            HtmlNode result = getNew();
+            return copied(getNew(), parentNode);
+        }
+
+        private HtmlNode copied(HtmlNode result, HtmlNode parentNode)
+        {
             result.parent = parentNode;
+            result.wasInSource = wasInSource;
             return result;
         }
 

@@ -1063,13 +1063,12 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
             XPath xPath = new XPath(xpath);
             // check if lastId defined
-            if (!string.IsNullOrEmpty(xPath.lastId) && !ownerDocument.areDuplicatesId)
+            if (!string.IsNullOrEmpty(xPath.lastId) && !ownerDocument.areDuplicatesId && ownerDocument.getTagById(xPath.lastId) != null)
             {
                 XPath childXPath;
 
 
                 HtmlNode node=ownerDocument.getTagById(xPath.lastId);
-                if (node == null) return list;
                 int parentNesting=node.getNesting();
                 childXPath=xPath.getTail(parentNesting);
                 node.addNodesByXPath(childXPath, list);

@@ -865,8 +865,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 HtmlNode node = null;
                 int startTextPos = tagPos.startPos;
 
-                if (i < positions.Count - 1)
-                    nextTagType = positions[i + 1].tagType;
+                // The text before this tag is followed by this tag.
+                nextTagType = positions[i].tagType;
 
                 if (startTextPos > lastEndPos + 1)
                 {
@@ -904,10 +904,10 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             }
 
             // The text after the last child, up to the start of the closing tag, is added as a
-            // final text node.
+            // final text node; the closing tag of the main tag follows it.
             if (lastEndPos < lastEndPosition)
             {
-                HtmlNode node = createHtmlText(lastEndPos + 1, startClosingPos - 1, mainTagType, prevTagType, nextTagType);
+                HtmlNode node = createHtmlText(lastEndPos + 1, startClosingPos - 1, mainTagType, prevTagType, mainTagType);
                 if (node != null)
                 {
                     nodes.Add(node);

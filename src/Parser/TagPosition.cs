@@ -57,10 +57,11 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         /// <summary>
         /// Finds what closes the opening tag at startingIndex, up to maxIndex: the tag itself when
         /// it closes itself (SINGLE) or is unpaired (AUTO_CLOSED_SINGLE), its end tag with nested
-        /// tags of the same name counted (NORMAL_CLOSED), or the tag that closes it implicitly:
-        /// an opening tag that its definition names, or the end tag of an opened ancestor
-        /// (AUTO_CLOSED_WITHCHILDREN). Only tags at its own level count, not those inside its
-        /// children. With nothing in range, and for a made-up body (-1), the index is -1.
+        /// tags of the same name counted (NORMAL_CLOSED), or an opening tag that its definition
+        /// names as closing it (AUTO_CLOSED_WITHCHILDREN). Only tags at its own level count, not
+        /// those inside its children; stray end tags are passed over. With nothing in range, and
+        /// for a made-up body (-1), the index is -1. The callers bound maxIndex before the end tag
+        /// of the opened tags, so none of those is in range.
         /// </summary>
         public ClosingTagPosition findClosingTagIndex(int startingIndex, int maxIndex, HtmlNodeList openedTags)
         {
@@ -73,7 +74,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 else if (start.tagDef.isUnpair) result.result = CloseTagResult.AUTO_CLOSED_SINGLE;
                 else
                 {
-                    result.index = findClosing(start, startingIndex, maxIndex, openedTags, out result.result);
+                    result.index = findClosing(start, startingIndex, maxIndex, out result.result);
                 }
                 if (result.index != -1) return result;
             }
@@ -82,7 +83,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             return result;
         }
 
-        private int findClosing(TagPosition start, int startingIndex, int maxIndex, HtmlNodeList openedTags, out CloseTagResult closing)
+        private int findClosing(TagPosition start, int startingIndex, int maxIndex, out CloseTagResult closing)
         {
             string name = start.tagName.ToLower();
             // the tags opened inside the children, still open
@@ -112,13 +113,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 {
                     closing = CloseTagResult.NORMAL_CLOSED;
                     return i;
-                }
-                else
-                {
-                    foreach (HtmlNode node in openedTags)
-                    {
-                        if (((HtmlTag)node).name.ToLower() == closingName) return i;
-                    }
                 }
             }
             return -1;

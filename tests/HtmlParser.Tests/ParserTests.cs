@@ -129,6 +129,9 @@ namespace HtmlParser.Tests
             HtmlTag div = Tags(parser.parse(source).rootNode)[0];
             Assert.Single(div.ChildNodes);
             Assert.Equal("a b", div.innerText);
+            Assert.Equal("<p><b>a</b> <i>b</i></p>", parser.parse("<p> <b>a</b>  <i>b</i> </p>").getOuterHtml(false));
+            Assert.Equal("<p>a <img src=\"x.png\"> b</p>", parser.parse("<p>a <img src=x.png> b</p>").getOuterHtml(false));
+            Assert.Equal("<div></div>a <img src=\"x.png\">", parser.parse("<div></div>a <img src=x.png>").getOuterHtml(false));
 
             parser.PreserveWhiteSpace = true;
             div = Tags(parser.parse(source).rootNode)[0];

@@ -36,7 +36,8 @@ namespace HtmlParser.Tests
         {
             HtmlDocument doc = new Parser().parse("<p>Hello <b>world</b></p><p>more</p>");
 
-            Assert.Equal("<p>Hello</p>", doc.CopyFirst(5).getOuterHtml(false));
+            HtmlDocument copy = doc.CopyFirst(5);
+            Assert.Equal("<p>Hello</p>", copy.getOuterHtml(copy.rootNode.wasInSource));
             Assert.Equal("<p>Hello <b>wo</b></p>", doc.CopyFirst(8).getOuterHtml(false));
             Assert.Equal("<p>Hello <b>world</b></p>\r\n<p>more</p>", doc.getOuterHtml(false));
         }
