@@ -646,9 +646,9 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                     if (isValid)
                     {
                         // Childless tags self-close as " />" when marked single, or in strict mode
-                        // when they were auto-closed.
+                        // when they were auto-closed or left unclosed.
                         if (closing == ClosingEnum.SINGLE || (ownerDocument.XhtmlStrict &&
-                            (closing==ClosingEnum.AUTO_CLOSED_SINGLE || (closing==ClosingEnum.AUTO_CLOSED_WITHCHILDREN && !anyChilds)))) 
+                            (closing==ClosingEnum.AUTO_CLOSED_SINGLE || ((closing==ClosingEnum.AUTO_CLOSED_WITHCHILDREN || closing==ClosingEnum.UNCLOSED) && !anyChilds)))) 
                             result += " />";
                         else
                             result += ">";

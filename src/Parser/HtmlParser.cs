@@ -374,7 +374,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     if (index == -1)
                         endPos = _source.Length - 1;
 
-                    tp = createRemarkTag(pos, endPos, pos + 4, endPos - 3);
+                    tp = createRemarkTag(pos, endPos, pos + 4, index == -1 ? endPos : endPos - 3);
                 }
                 else
                 {
@@ -389,7 +389,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         if (index == -1)
                             endPos = _source.Length - 1;
 
-                        tp = createCDataTag(pos, endPos, pos + 9, endPos - 3);
+                        tp = createCDataTag(pos, endPos, pos + 9, index == -1 ? endPos : endPos - 3);
                     }
                     else
                     {
@@ -816,8 +816,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 {
 
                     // A self-closing tag such as "<div/>" is both opening and closing, so it gets
-                    // no children.
-                    if (tagPosition.isOpening && !tagPosition.isClosing && positions.Count > 0)
+                    // no children; an empty source gives none either.
+                    if (tagPosition.isOpening && !tagPosition.isClosing && _source.Length > 0)
                     {
                         int endClosingPosition = -1;
                         endClosingPosition = tagPosition.endPos;

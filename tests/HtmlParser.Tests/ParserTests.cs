@@ -88,12 +88,14 @@ namespace HtmlParser.Tests
 
             Assert.False(doc.rootNode.wasInSource);
             Assert.Equal("<p>a</p>\r\n<p>b</p>", doc.getOuterHtml(false));
+            Assert.Equal("a &lt; b", Parse("a < b").getOuterHtml(false));
         }
 
         [Fact]
         public void KeepsCommentsCDataAndScript()
         {
             Assert.Equal("<!-- note -->", Parse("<!-- note -->").getOuterHtml(false));
+            Assert.Equal("<!-- open-->", Parse("<!-- open").getOuterHtml(false));
 
             HtmlText cdata = (HtmlText)((HtmlTag)Parse("<![CDATA[x < y]]>").rootNode).ChildNodes[0];
             Assert.Equal("x < y", cdata.value);

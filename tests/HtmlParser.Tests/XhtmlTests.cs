@@ -33,7 +33,7 @@ namespace HtmlParser.Tests
         {
             string source = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + Doctype + "\n<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=windows-1250\"><title>T</title></head>\n<body>"
                 + "<font color=\"red\" face=\"Arial\" size=\"+1\">f</font> <b>b</b> <i>i</i> <u>u</u> <span style=\"font-weight: bold\">s</span></span>\n"
-                + "<center>c</center><ul><li>one<li>two</ul></body></html>";
+                + "<center>c</center><ul><li>one<li>two</ul><p></body></html>";
             HtmlDocument doc = new Parser().parse(source);
             string xhtml = new Parser().HtmlToXhtml(source, false);
 
@@ -41,7 +41,7 @@ namespace HtmlParser.Tests
             XmlNode body = Load(xhtml).DocumentElement.LastChild;
             Assert.Equal("<span style=\"color: red; font-family: Arial; font-size: large;\">f</span> <strong>b</strong> <em>i</em> "
                 + "<span style=\"text-decoration: underline;\">u</span> <strong>s</strong><div style=\"text-align: center;\">c</div>"
-                + "<ul><li>one</li><li>two</li></ul>", body.InnerXml.Replace("\n", ""));
+                + "<ul><li>one</li><li>two</li></ul><p />", body.InnerXml.Replace("\n", ""));
             Assert.Contains("content=\"text/html; charset=" + doc.encoding.WebName + "\" />", xhtml);
         }
 
