@@ -43,6 +43,9 @@ namespace HtmlParser.Tests
             Assert.Equal(new[] { "href=\"a.html\"" }, Select(body, "div/a/@href"));
             Assert.Same(body, body.SelectNodes(".")[0]);
             Assert.Empty(Select(body, "div/span"));
+
+            HtmlTag mixed = new Parser().parse("<div><P>a</P><p>b</p></div>").GetBodyTag();
+            Assert.Equal(new[] { "<p>b</p>" }, Select(mixed, "div/p[2]"));
         }
 
         [Fact]
