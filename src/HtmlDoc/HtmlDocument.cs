@@ -51,7 +51,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
         internal TagDef getTagDefByName(string name)
         {
-            if (TagDefs != null && name != null && TagDefs.ContainsKey(name.ToLower())) return TagDefs[name.ToLower()];
+            if (TagDefs != null && TagDefs.ContainsKey(name.ToLower())) return TagDefs[name.ToLower()];
             else return null;
         }
 

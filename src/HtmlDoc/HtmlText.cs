@@ -17,7 +17,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         {
             _value = value;
             _encode = encode;
-            _nodeType = HtmlNodeTypeEnum.TEXT;
         }
 
         public string value { get { return _value; } set { _value = value; } }
@@ -35,7 +34,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
         public override HtmlNode FindFirstTextInNode(string textToFind, FindHtmlOptions options)
         {
-            if (_value != null && _value.Contains(textToFind)) return this;
+            if (_value.Contains(textToFind)) return this;
             else return null;
         }
 
@@ -63,7 +62,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
     {
         public HtmlRemark(string value) : base(value, false)
         {
-            _nodeType = HtmlNodeTypeEnum.REMARK;
         }
 
         protected override string getOuterHtml()

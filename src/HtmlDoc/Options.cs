@@ -24,7 +24,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         /// </summary>
         public bool HostDifferBaseDomain
         {
-            get { return !string.IsNullOrEmpty(Host) && Host.ToLower() != (BaseDomain ?? string.Empty).ToLower(); }
+            get { return !string.IsNullOrEmpty(Host) && Host.ToLower() != BaseDomain.ToLower(); }
         }
     }
 

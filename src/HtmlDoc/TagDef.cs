@@ -61,7 +61,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         {
             foreach (TagDef def in Values)
             {
-                def.closedBy.Clear();
                 foreach (string closerName in def.closedByNames)
                 {
                     if (ContainsKey(closerName)) def.closedBy.Add(this[closerName]);
