@@ -904,8 +904,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             }
 
             // The text after the last child, up to the start of the closing tag, is added as a
-            // final text node; the closing tag of the main tag follows it.
-            if (lastEndPos < lastEndPosition)
+            // final text node when that span is not empty; the closing tag of the main tag follows it.
+            if (lastEndPos + 1 < startClosingPos)
             {
                 HtmlNode node = createHtmlText(lastEndPos + 1, startClosingPos - 1, mainTagType, prevTagType, mainTagType);
                 if (node != null)

@@ -45,10 +45,13 @@ namespace HtmlParser.Tests
         [Fact]
         public void RemovesInvalidTags()
         {
-            HtmlDocument doc = new Parser().parse("<div>a</b><h2></h2><p>b</p></div>");
-            doc.RemoveInvalidTags();
+            foreach (bool preserveWhiteSpace in new[] { false, true })
+            {
+                HtmlDocument doc = new Parser { PreserveWhiteSpace = preserveWhiteSpace }.parse("<div>a</b><h2></h2><p>b</p></div>");
+                doc.RemoveInvalidTags();
 
-            Assert.Equal("<div>a<p>b</p></div>", doc.getOuterHtml(false));
+                Assert.Equal("<div>a<p>b</p></div>", doc.getOuterHtml(false));
+            }
         }
 
         [Fact]
