@@ -52,7 +52,10 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         internal TagDef getTagDefByName(string name)
         {
             if (TagDefs != null && TagDefs.ContainsKey(name.ToLower())) return TagDefs[name.ToLower()];
-            else return null;
+            // A name without a definition gets an unknown one, as the parser gives it.
+            TagDef tagDef = new TagDef();
+            tagDef.name = name.ToLower();
+            return tagDef;
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                     if (res != null) return res;
                 }
             }
-            return null;
+            return res;
         }
 
 		protected override string getInnerText()
@@ -737,7 +737,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                             quote = ch;
                             value = string.Empty;
                         }
-                        else if (!(Functions.isWhiteSpace(ch) || ch == '/' || ch == '>'))
+                        else if (!(Functions.isWhiteSpace(ch) || (ch == '/' && !waitForValue) || ch == '>'))
                         {
 							if (inName)
                             {
@@ -770,8 +770,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                                 if (waitForValue)
                                 {
                                     // After '=', a quote starts a quoted value; any other
-                                    // character starts an unquoted value that ends at whitespace,
-                                    // '/' or '>'.
+                                    // character starts an unquoted value that ends at whitespace
+                                    // or '>'.
                                     if (ch == '\'' || (ch == '"'))
                                     {
                                         quote = ch;
@@ -871,9 +871,9 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                         }
                         else
                         {
-                            // An unquoted value ends at '>', '/' or whitespace; "href=a/b"
-                            // therefore stops at "a" and the rest is read as a new token.
-                            if (ch == '>' || ch == '/' || Functions.isWhiteSpace(ch))
+                            // An unquoted value ends at '>' or whitespace; "href=a/b" keeps
+                            // its slash.
+                            if (ch == '>' || Functions.isWhiteSpace(ch))
                             {
                                 if (!waitForValue)
                                 {
@@ -887,7 +887,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
                                     if (string.IsNullOrEmpty(name))
                                         _attributes.Add(nr+"", new Attribute(name,value));
                                     else
-                                        _attributes.Add(name, new Attribute(name, value));
+                                        _attributes[name] = new Attribute(name, value);
                                 }
 
                                 inAttrib = false;
@@ -934,7 +934,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
             get
             {
                 // The definition is resolved lazily because ownerDocument may be unset when the
-                // constructor runs; it stays null until a document knows the name.
+                // constructor runs; it stays null until the tag has a document.
                 if (tagDef==null) assignTagDef();
                 return tagDef;
             }

@@ -96,7 +96,12 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             // bytes mapped through that code page.
             aRes = Encoding.Convert(_encoding, Encoding.Unicode, source);
             _source = Encoding.Unicode.GetString(aRes);
-            return parse(_source);
+            // parse(string) resets _encoding to Unicode, so the document is given the detected one
+            // afterwards.
+            Encoding encoding = _encoding;
+            HtmlDocument doc = parse(_source);
+            doc.encoding = encoding;
+            return doc;
         }
 
         #endregion
@@ -173,7 +178,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             _tagDefs = new TagDefsTable();
 
             XmlDocument xml = new XmlDocument();
-            Stream str = GetEmbeddedFile("HtmlParser", "HtmlTags.xml");
+            using Stream str = GetEmbeddedFile("HtmlParser", "HtmlTags.xml");
             xml.Load(str);
 
             XmlNodeList list;
@@ -306,44 +311,47 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         }
 
         /// <summary>
-        /// Returns char 0 to mean "not an entity". The caller then keeps the original text, so a
+        /// Returns null to mean "not an entity". The caller then keeps the original text, so a
         /// real U+0000 can never be produced by decoding.
         /// </summary>
-        private char decodeEntity(string entity)
+        private string decodeEntity(string entity)
         {
-            char res = (char)0;
+            string res = null;
             // The name is looked up as written, then lowercased. For example, "Aacute" finds 'Á'
             // and "AMP" finds "amp".
             if (_entities.ContainsKey(entity))
             {
-                return (char)_entities[entity];
+                return ((char)_entities[entity]).ToString();
             }
             if (_entities.ContainsKey(entity.ToLower()))
             {
-                return (char)_entities[entity.ToLower()];
+                return ((char)_entities[entity.ToLower()]).ToString();
             }
 
             if (isNumericEntity(entity, out res))
                 return res;
 
 
-            return (char)0;
+            return null;
         }
-        private bool isNumericEntity(string entity, out char res)
+        private bool isNumericEntity(string entity, out string res)
         {
             if (entity.StartsWith("#"))
             {
                 string num = entity.Substring(1);
                 int n = 0;
-                if (int.TryParse(num, out n))
+                // "#x" or "#X" starts a hexadecimal reference.
+                System.Globalization.NumberStyles style = System.Globalization.NumberStyles.None;
+                if (num.StartsWith("x") || num.StartsWith("X")) { num = num.Substring(1); style = System.Globalization.NumberStyles.AllowHexSpecifier; }
+                // Zero, the surrogate range and values above 0x10FFFF are no characters, so they
+                // are not an entity; a code point above 0xFFFF becomes a surrogate pair.
+                if (int.TryParse(num, style, null, out n) && n > 0 && n <= 0x10FFFF && (n < 0xD800 || n > 0xDFFF))
                 {
-                    // Char.ConvertFromUtf32 throws ArgumentOutOfRangeException for values above
-                    // 0x10FFFF or in the surrogate range.
-                    res = Char.ConvertFromUtf32(n)[0];
+                    res = Char.ConvertFromUtf32(n);
                     return true;
                 }
             }
-            res = (char)0;
+            res = null;
             return false;
         }
 
@@ -589,7 +597,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 int startClosingPos = _tagPositionList[startTagIndex].startPos;
 
                 int nextIndex = 0;
-                int lastEndPos = 0;
+                int lastEndPos = -1;
                 result = createNodes(0, lastIndex, _tagPositionList, startTagIndex - 1, startClosingPos, null,
                     HtmlTagTypeEnum.DOCUMENT, ref nextIndex, ref lastEndPos);
             }
@@ -1153,6 +1161,14 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         entity = string.Empty;
                         entityLenth = 0;
                     }
+                    else
+                    {
+                        // A second '&' emits the reference read so far as literal text and starts
+                        // a new one, so "a && b" keeps both.
+                        result = result + "&" + entity;
+                        entity = string.Empty;
+                        entityLenth = 0;
+                    }
                 }
                 else
                 {
@@ -1173,8 +1189,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         }
                         else
                         {
-                            char cr = decodeEntity(entity);
-                            if (cr != (char)0)
+                            string cr = decodeEntity(entity);
+                            if (cr != null)
                             {
                                 result += cr;
                             }

@@ -51,6 +51,13 @@ namespace HtmlParser.Tests
 
             Assert.Equal("<body><i>z</i><p>a</p><hr>x &lt; y<p class=\"c\">b</p><div></div></body>", body.outerHtml.Replace("\r\n", ""));
             Assert.Throws<System.IndexOutOfRangeException>(() => body.InsertChildTag(new HtmlTag("p", HtmlTagTypeEnum.PARAGRAPH), new HtmlTag("p", HtmlTagTypeEnum.PARAGRAPH)));
+
+            // A tag whose name has no definition is written, cleaned and cloned like a known one.
+            HtmlDocument doc = new Parser().parse("<p>a</p>");
+            ((HtmlTag)doc.GetBodyTag().ChildNodes[0]).InsertChildTag(new HtmlTag("foo", HtmlTagTypeEnum.INLINE), null);
+            doc.RemoveInvalidTags();
+            Assert.Equal("<p>a<foo></foo></p>", doc.getOuterHtml(false));
+            Assert.Equal("<p>a<foo></foo></p>", doc.Clone(true).getOuterHtml(false));
         }
 
         [Fact]
@@ -67,6 +74,10 @@ namespace HtmlParser.Tests
             Assert.Equal("TAG: <p id=\"i\" class=\"c\">one two", p.ToString());
             Assert.False(body.ExistOnlySimpleTags());
             Assert.True(((HtmlTag)body.ChildNodes[2]).ExistOnlySimpleTags());
+
+            HtmlTag a = (HtmlTag)new Parser().parse("<a href=/x/y.html class=a class=b>z</a>").GetBodyTag().ChildNodes[0];
+            Assert.Equal("/x/y.html", a.getAttribute("href"));
+            Assert.Equal("b", a.getAttribute("class"));
         }
 
         [Fact]

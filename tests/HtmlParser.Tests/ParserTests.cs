@@ -106,9 +106,9 @@ namespace HtmlParser.Tests
         [Fact]
         public void DecodesEntities()
         {
-            HtmlTag body = (HtmlTag)Parse("<p>&amp; &lt; &nbsp; &#65; &Aacute; &copy; &foo; ?x=1&y=2 a<b <i>c</i></p>").rootNode;
+            HtmlTag body = (HtmlTag)Parse("<p>&amp; &lt; &nbsp; &#65; &#x27; &#128512; &#55296; a && b &Aacute; &copy; &foo; ?x=1&y=2 a<b <i>c</i></p>").rootNode;
 
-            Assert.Equal("& < \u00a0 A Á © &foo; ?x=1&y=2 a<b c", body.innerText);
+            Assert.Equal("& < \u00a0 A ' \U0001F600 &#55296; a && b Á © &foo; ?x=1&y=2 a<b c", body.innerText);
             Assert.Equal("i", Tags(Tags(body)[0])[0].name);
         }
 
