@@ -342,7 +342,11 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 int n = 0;
                 // "#x" or "#X" starts a hexadecimal reference.
                 System.Globalization.NumberStyles style = System.Globalization.NumberStyles.None;
-                if (num.StartsWith("x") || num.StartsWith("X")) { num = num.Substring(1); style = System.Globalization.NumberStyles.AllowHexSpecifier; }
+                if (num.StartsWith("x") || num.StartsWith("X"))
+                {
+                    num = num.Substring(1);
+                    style = System.Globalization.NumberStyles.AllowHexSpecifier;
+                }
                 // Zero, the surrogate range and values above 0x10FFFF are no characters, so they
                 // are not an entity; a code point above 0xFFFF becomes a surrogate pair.
                 if (int.TryParse(num, style, null, out n) && n > 0 && n <= 0x10FFFF && (n < 0xD800 || n > 0xDFFF))
