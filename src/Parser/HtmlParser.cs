@@ -82,8 +82,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         {
             // First pass: the bytes are read as ASCII only to locate tags, so the xml declaration
             // or the meta charset can be found before the real encoding is known.
-            byte[] aRes = Encoding.Convert(Encoding.ASCII, Encoding.Unicode, source);
-            _source = Encoding.Unicode.GetString(aRes);
+            byte[] unicodeBytes = Encoding.Convert(Encoding.ASCII, Encoding.Unicode, source);
+            _source = Encoding.Unicode.GetString(unicodeBytes);
 
             _openedTags = new HtmlNodeList();
             // Cleared so getEncoding builds positions from this provisional ASCII text and not
@@ -94,8 +94,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             // Second pass: the original bytes, not the ASCII text, are decoded with the detected
             // encoding. For example, a page declaring charset=windows-1250 gets its non-ASCII
             // bytes mapped through that code page.
-            aRes = Encoding.Convert(_encoding, Encoding.Unicode, source);
-            _source = Encoding.Unicode.GetString(aRes);
+            unicodeBytes = Encoding.Convert(_encoding, Encoding.Unicode, source);
+            _source = Encoding.Unicode.GetString(unicodeBytes);
             // parse(string) resets _encoding to Unicode, so the document is given the detected one
             // afterwards.
             Encoding encoding = _encoding;
@@ -151,16 +151,16 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             else
             {
                 // The output is produced from a deep clone, so producing it does not change doc.
-                HtmlDocument u_doc = doc.Clone(true);
+                HtmlDocument xhtmlDoc = doc.Clone(true);
                 if (!onlyBody)
-                    _source = u_doc.getOuterHtml(enclosingTags);
+                    _source = xhtmlDoc.getOuterHtml(enclosingTags);
                 else
                 {
-                    HtmlTag tag = u_doc.GetBodyTag();
+                    HtmlTag tag = xhtmlDoc.GetBodyTag();
                     if (tag != null)
                         _source = tag.innerHtml;
                     else
-                        _source = u_doc.getOuterHtml(enclosingTags);
+                        _source = xhtmlDoc.getOuterHtml(enclosingTags);
                 }
             }
 
@@ -411,8 +411,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         bool isScript = _source.Length > pos + 7 && _source.Substring(pos, 7) == "<script";
                         if (isScript)
                         {
-                            int ekPos = _source.IndexOf('>', pos);
-                            if (ekPos == -1)
+                            int tagEndPos = _source.IndexOf('>', pos);
+                            if (tagEndPos == -1)
                             {
                                 // A <script with no '>' after it falls through to the ordinary tag
                                 // handling below.
@@ -420,8 +420,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                             }
                             else
                             {
-                                index = _source.IndexOf("</script>", ekPos + 1);
-                                tp = createTag(pos, ekPos);
+                                index = _source.IndexOf("</script>", tagEndPos + 1);
+                                tp = createTag(pos, tagEndPos);
                                 if (index > 0)
                                     endPos = index - 1;
                                 else
@@ -656,12 +656,12 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
 
             if (i > -1)
             {
-                HtmlNode html = createHtmlNodeTree(i, _tagPositionList.Count - 1, null, out nextIndex, out lastEndPosition);
-                if (html != null)
+                HtmlNode head = createHtmlNodeTree(i, _tagPositionList.Count - 1, null, out nextIndex, out lastEndPosition);
+                if (head != null)
                 {
-                    HtmlNodeList xml = (html as HtmlTag).SelectNodesByName("meta");
+                    HtmlNodeList metas = (head as HtmlTag).SelectNodesByName("meta");
 
-                    foreach (HtmlNode n in xml)
+                    foreach (HtmlNode n in metas)
                     {
                         HtmlTag meta = n as HtmlTag;
                         if (meta.getAttribute("http-equiv").ToLower() == "content-type")
@@ -741,8 +741,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
 
             if (result is HtmlTag)
             {
-                HtmlTag oresult = result as HtmlTag;
-                oresult.closing = (ClosingEnum)closingPos.result;
+                HtmlTag resultTag = result as HtmlTag;
+                resultTag.closing = (ClosingEnum)closingPos.result;
             }
 
             // Uzavirajici nenalezen, neotvirani tag => nevytvarime nic jineho jen posledni text
@@ -815,14 +815,14 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
 
             if (result is HtmlTag)
             {
-                HtmlTag oresult = result as HtmlTag;
+                HtmlTag resultTag = result as HtmlTag;
                 // Tags defined as unpaired, such as void elements, never take children even if
                 // content follows them.
-                if (oresult.isUnpair())
-                    return oresult;
+                if (resultTag.isUnpair())
+                    return resultTag;
 
                 //inner nodes
-                _openedTags.Add(oresult);
+                _openedTags.Add(resultTag);
                 int childNextIndex = maxIndex;
                 try
                 {
@@ -833,8 +833,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     {
                         int endClosingPosition = -1;
                         endClosingPosition = tagPosition.endPos;
-                        HtmlNodeList childs = createNodes(startingIndex + 1, lastEndPosition, positions, maxIndex, startClosingPos, oresult, oresult.TagDef.type, ref childNextIndex, ref endClosingPosition);
-                        oresult.ChildNodes.AddRange(childs);
+                        HtmlNodeList childs = createNodes(startingIndex + 1, lastEndPosition, positions, maxIndex, startClosingPos, resultTag, resultTag.TagDef.type, ref childNextIndex, ref endClosingPosition);
+                        resultTag.ChildNodes.AddRange(childs);
                     }
                 }
                 finally
@@ -943,24 +943,24 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 string name = assembly.GetName().Name;
 
                 string[] resourceNames = assembly.GetManifestResourceNames();
-                Stream s = null;
-                foreach (string s1 in resourceNames)
+                Stream stream = null;
+                foreach (string resourceName in resourceNames)
                 {
-                    if (s1.EndsWith(assemblyName + "." + fileName))
+                    if (resourceName.EndsWith(assemblyName + "." + fileName))
                     {
-                        s = assembly.GetManifestResourceStream(s1);
-                        if (s != null)
+                        stream = assembly.GetManifestResourceStream(resourceName);
+                        if (stream != null)
                         {
                             break;
                         }
                     }
                 }
 
-                if (s == null)
+                if (stream == null)
                 {
                     throw new Exception("Could not locate embedded resource '" + fileName + "' in assembly '" + assembly.GetName().Name + "'");
                 }
-                return s;
+                return stream;
 
 
             }
@@ -1035,36 +1035,33 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     break;
                 case HtmlNodeTypeEnum.REMARK:
                     int length = position.innerEnd - position.innerStart + 1;
-                    HtmlRemark remark = new HtmlRemark(_source.Substring(position.innerStart, length));
-                    result = remark;
+                    result = new HtmlRemark(_source.Substring(position.innerStart, length));
                     break;
                 case HtmlNodeTypeEnum.CDATA:
-                    int length2 = position.innerEnd - position.innerStart + 1;
-                    string html = _source.Substring(position.innerStart, length2);
-                    HtmlText text2 = new HtmlText(html);
-                    result = text2;
+                    int cdataLength = position.innerEnd - position.innerStart + 1;
+                    string cdata = _source.Substring(position.innerStart, cdataLength);
+                    result = new HtmlText(cdata);
                     break;
                 case HtmlNodeTypeEnum.TEXT:
-                    int length3 = position.innerEnd - position.innerStart + 1;
-                   string html3 = _source.Substring(position.innerStart, length3);
+                    int textLength = position.innerEnd - position.innerStart + 1;
+                   string rawText = _source.Substring(position.innerStart, textLength);
 
-                    string html2 = html3;
+                    string clearedText = rawText;
                     // Without PreserveWhiteSpace, whitespace is trimmed according to the
                     // surrounding tag types. Text that becomes empty produces no node.
                     if (_preserveWhiteSpace == false)
-                        html2 = Functions.clearWhiteSpace(html3, inTag, prevTag, nextTag);
+                        clearedText = Functions.clearWhiteSpace(rawText, inTag, prevTag, nextTag);
 
-                    if (!string.IsNullOrEmpty(html2) && (!_preserveWhiteSpace || html2.Trim().Length > 0))
+                    if (!string.IsNullOrEmpty(clearedText) && (!_preserveWhiteSpace || clearedText.Trim().Length > 0))
                     {
-                        html2 = decodeText(html2);
+                        clearedText = decodeText(clearedText);
                         bool encode = true;
                         // Script and style text is marked not to be encoded on output, so
                         // characters like '<' in code are kept as they are.
                         if (inTag == HtmlTagTypeEnum.SCRIPT || inTag == HtmlTagTypeEnum.STYLE)
                             encode = false;
 
-                        HtmlText text = new HtmlText(html2, encode);
-                        result = text;
+                        result = new HtmlText(clearedText, encode);
                     }
                     else
                     {
@@ -1074,9 +1071,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         if (_preserveWhiteSpace)
                         {
 
-                            html3 = decodeText(html3);
-                            HtmlWhitespace node = new HtmlWhitespace(html3);
-                            result = node;
+                            rawText = decodeText(rawText);
+                            result = new HtmlWhitespace(rawText);
                         }
                     }
                     break;
@@ -1326,9 +1322,9 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                                 string[] urls = urlBuffer.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string url in urls)
                                 {
-                                    SrcsetItem item2 = new SrcsetItem();
-                                    item2.Url = url;
-                                    items.Add(item2);
+                                    SrcsetItem urlItem = new SrcsetItem();
+                                    urlItem.Url = url;
+                                    items.Add(urlItem);
                                 }
                             }
                             return items;
@@ -1343,9 +1339,9 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                                 string[] urls = urlBuffer.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string url in urls)
                                 {
-                                    SrcsetItem item2 = new SrcsetItem();
-                                    item2.Url = url;
-                                    items.Add(item2);
+                                    SrcsetItem urlItem = new SrcsetItem();
+                                    urlItem.Url = url;
+                                    items.Add(urlItem);
                                 }
 
                                 state = SrcsetParserState.START;
