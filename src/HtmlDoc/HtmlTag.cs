@@ -459,8 +459,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
         private bool IsTag(string[] tagList)
         {
-            int i = Functions.IndexInArray(tagList, this.TagDef.name.ToLower());
-            return (i>=0);
+            return Functions.IndexInArray(tagList, this.TagDef.name.ToLower()) >= 0;
         }
 
 		public void setAttribute(string name, string value)
@@ -492,8 +491,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
 
         private string encodeAttribute(string value)
         {
-            string str = encodeEntities(value, true);
-            return str;
+            return encodeEntities(value, true);
         }
 
         private string ReplaceEncodingInContentType(string contentType, Encoding encoding)
@@ -1142,19 +1140,15 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
             }
             else
             {
-                // The check is always true; non-"." and non-"@" names return the inner text of the
-                // first child tag with exactly that name.
-                if (this!=null)
+                // Other names return the inner text of the first child tag with exactly that name.
+                foreach (HtmlNode child in ChildNodes)
                 {
-                    foreach (HtmlNode child in ChildNodes)
+                    if (child is HtmlTag)
                     {
-                        if (child is HtmlTag)
+                        HtmlTag tag = child as HtmlTag;
+                        if (tag.name==nodeName)
                         {
-                            HtmlTag tag = child as HtmlTag;
-                            if (tag.name==nodeName)
-                            {
-                                return tag.innerText;
-                            }
+                            return tag.innerText;
                         }
                     }
                 }

@@ -431,10 +431,8 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
 
                         if (!isScript)
                         {
-                            bool innerTag = true;
                             if (_source.Length <= pos + 1)
                             {
-                                innerTag = false;
                                 endPos = pos;
                             }
                             else
@@ -595,7 +593,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             // Index 0 means nothing precedes the tag, so the result stays null.
             if (startTagIndex > 0)
             {
-                result = new HtmlNodeList();
                 _openedTags.Clear();
                 int lastIndex = _tagPositionList[startTagIndex].startPos - 1;
                 int startClosingPos = _tagPositionList[startTagIndex].startPos;
@@ -622,9 +619,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             if (i == -1)
                 i = _tagPositionList.findTagByName("body");
 
-            HtmlNode n = createHtmlNodeTree(i, _tagPositionList.Count - 1, null, out nextIndex, out lastEndPosition);
-
-            return n;
+            return createHtmlNodeTree(i, _tagPositionList.Count - 1, null, out nextIndex, out lastEndPosition);
         }
 
         /// <summary>
@@ -831,8 +826,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                     // no children; an empty source gives none either.
                     if (tagPosition.isOpening && !tagPosition.isClosing && _source.Length > 0)
                     {
-                        int endClosingPosition = -1;
-                        endClosingPosition = tagPosition.endPos;
+                        int endClosingPosition = tagPosition.endPos;
                         HtmlNodeList childs = createNodes(startingIndex + 1, lastEndPosition, positions, maxIndex, startClosingPos, resultTag, resultTag.TagDef.type, ref childNextIndex, ref endClosingPosition);
                         resultTag.ChildNodes.AddRange(childs);
                     }
@@ -939,8 +933,6 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             try
             {
                 System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-
-                string name = assembly.GetName().Name;
 
                 string[] resourceNames = assembly.GetManifestResourceNames();
                 Stream stream = null;
@@ -1106,8 +1098,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
 
         private string decodeText(string value)
         {
-            string res = decodeEntities(value);
-            return res;
+            return decodeEntities(value);
         }
 
         /// <summary>
@@ -1121,13 +1112,9 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 return value;
             }
 
-            string res = value;
-            string result;
-            byte[] aRes = _encoding.GetBytes(res);
-            byte[] wRes = Encoding.Convert(_encoding, Encoding.Unicode, aRes);
-            result = Encoding.Unicode.GetString(wRes);
-
-            return result;
+            byte[] encodedBytes = _encoding.GetBytes(value);
+            byte[] unicodeBytes = Encoding.Convert(_encoding, Encoding.Unicode, encodedBytes);
+            return Encoding.Unicode.GetString(unicodeBytes);
         }
 
         /// <summary>
@@ -1223,9 +1210,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         {
             string pattern = "<\\w+>|<\\w+ "; // Leading "<" and Tagname, then ">" or " " 
 
-            Regex n = new Regex(pattern);
-            bool result = n.IsMatch(text);
-            return result;
+            return new Regex(pattern).IsMatch(text);
         }
 
         /// <summary>
@@ -1242,8 +1227,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
             List<SrcsetItem> items = parseSrcset(srcSet);
             foreach (SrcsetItem item in items)
             {
-                string url = item.Url;
-                urls.Add(url);
+                urls.Add(item.Url);
             }
 
             return urls;
