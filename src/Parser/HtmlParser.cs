@@ -1253,7 +1253,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
         /// <summary>
         /// A character-state machine. START skips whitespace and commas, URL collects up to a
         /// space, and DESCRIPTORS collects up to a comma. PARENTHESIS keeps commas inside "(...)"
-        /// as part of the descriptor. A char 0 is fed once after the last character to flush any
+        /// as part of the descriptor. EOF is fed once after the last character to flush any
         /// pending item.
         /// </summary>
         private static List<SrcsetItem> parseSrcset(string srcset)
@@ -1273,7 +1273,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 if (i < srcset.Length)
                     c = srcset[i];
                 else
-                    c = (char)0;
+                    c = EOF;
 
                 i++;
 
@@ -1282,7 +1282,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 switch (state)
                 {
                     case SrcsetParserState.START: // Cekame zacatek zapisu
-                        if (c == 0)
+                        if (c == EOF)
                             return items;
 
                         if (char.IsWhiteSpace(c) || c == ',')
@@ -1296,7 +1296,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         }
                         break;
                     case SrcsetParserState.URL:
-                        if (c == 0)
+                        if (c == EOF)
                         {
                             // At the end of the input, an unfinished URL is split on commas.
                             // "a.jpg,b.jpg" without spaces therefore yields two items.
@@ -1348,7 +1348,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         }
                         break;
                     case SrcsetParserState.DESCRIPTORS:
-                        if (c == ',' || c == 0)
+                        if (c == ',' || c == EOF)
                         {
                             if (item != null)
                                 item.RawDescriptors = descriptorBuffer.Trim();
@@ -1371,7 +1371,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                         }
                         break;
                     case SrcsetParserState.PARENTHESIS:
-                        if (c == 0)
+                        if (c == EOF)
                         {
                             if (item != null)
                                 item.RawDescriptors = descriptorBuffer.Trim();
@@ -1390,7 +1390,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.Parser
                 #endregion Parsing
 
                 // The sentinel was handled by the state above, so scanning stops.
-                if (c == (char)0)
+                if (c == EOF)
                 {
                     break;
                 }
