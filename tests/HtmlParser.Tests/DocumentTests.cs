@@ -6,7 +6,7 @@ using Parser = Quaretix.InShop.Modules.HtmlParser.Parser.HtmlParser;
 
 namespace HtmlParser.Tests
 {
-    public class DocumentJobsTests
+    public class DocumentTests
     {
         private const string Czech = "Žluťoučký kůň";
 
